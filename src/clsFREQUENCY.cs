@@ -1,0 +1,8 @@
+namespace ExpSuite
+{
+    internal class clsFREQUENCY
+    {
+        public double sAmp;
+        public int lPhDur;
+    }
+}
