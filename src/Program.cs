@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Microsoft.VisualBasic;
 
 namespace ExpSuite
 {
@@ -9,6 +10,7 @@ namespace ExpSuite
         public static void Main()
         {
             Application.EnableVisualStyles();
+            Application.ThreadException += (s, e) => Interaction.MsgBox(e.Exception.Message, MsgBoxStyle.Critical, "Error");
             Application.Run(ExpSuite.My.MyProject.Forms.frmMain);
         }
     }

@@ -113,7 +113,7 @@ namespace ExpSuite
         public void set_ItemStatus(int lRow, string szDummy, Status value)
         {
             mStatus[lRow] = value;
-            ExpSuite.My.MyProject.Forms.frmMain.ShowItemStatus(lRow);
+            ExpSuite.My.MyProject.Forms.frmMain.ShowItem(lRow);
         }
 
         // marks the current item as finished and goes to the next one; true past the last

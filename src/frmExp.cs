@@ -24,9 +24,9 @@ namespace ExpSuite
         private readonly Label lblText = new Label();
         private readonly Label lblProgress = new Label();
         private readonly ProgressBar prgProgress = new ProgressBar();
-        private readonly Button cmdStart = new Button();
-        private readonly Button cmdNext = new Button();
-        private readonly Button cmdCancel = new Button();
+        private readonly Button cmdStart = new ResponseButton();
+        private readonly Button cmdNext = new ResponseButton();
+        private readonly Button cmdCancel = new ResponseButton();
         private Button[] cmdResponse = new Button[0];
         private Label[] lblVisu = new Label[0];
         private int[] mlButtonSlot = new int[0];
@@ -43,6 +43,7 @@ namespace ExpSuite
         {
             Text = "Experiment";
             StartPosition = FormStartPosition.Manual;
+            KeyPreview = true;
             ClientSize = new Size(900, 500);
             Font = new Font(FontFamily.GenericSansSerif, 12F);
             lblRequest.TextAlign = ContentAlignment.MiddleCenter;
@@ -69,7 +70,7 @@ namespace ExpSuite
             for (int i = 0; i < lAFC; i++)
             {
                 int lResponse = i;
-                cmdResponse[i] = new Button { Text = Proc.TStr(i + 1), Visible = false };
+                cmdResponse[i] = new ResponseButton { Text = Proc.TStr(i + 1), Visible = false };
                 cmdResponse[i].Click += (s, e) => Answer(mblnButtons, lResponse);
                 mlButtonSlot[i] = i;
             }
@@ -205,9 +206,11 @@ namespace ExpSuite
             return lKey != 0 && i >= 0 && Answer(mblnKeys, i);
         }
 
-        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        // the keys come through the form's key preview, as Application.DoEvents dispatches them
+        protected override void OnKeyDown(KeyEventArgs e)
         {
-            return ResponseKey(keyData & Keys.KeyCode) || base.ProcessCmdKey(ref msg, keyData);
+            base.OnKeyDown(e);
+            if (ResponseKey(e.KeyCode)) e.SuppressKeyPress = true;
         }
 
         protected override void OnResize(EventArgs e)
@@ -227,6 +230,15 @@ namespace ExpSuite
             int lValue = Mode5TrackBar.Value + Math.Sign(e.Delta) * glMouseWheelStepSize;
             Mode5TrackBar.Value = Math.Max(Mode5TrackBar.Minimum, Math.Min(Mode5TrackBar.Maximum, lValue));
             if (e is HandledMouseEventArgs h) h.Handled = true;
+        }
+
+        // a button that takes no focus, so that the keys reach the form
+        private class ResponseButton : Button
+        {
+            public ResponseButton()
+            {
+                SetStyle(ControlStyles.Selectable, false);
+            }
         }
 
         private void ShowText(string szText, Color color, int lScreen)

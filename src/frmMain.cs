@@ -21,23 +21,23 @@ namespace ExpSuite
             Text = "ExpSuite";
             ClientSize = new Size(900, 560);
             KeyPreview = true;
-            mnuMain.Items.Add(new ToolStripMenuItem("&Settings...", null, (s, e) => ExpSuite.My.MyProject.Forms.frmSettings.ShowDialog(this)));
+            mnuMain.Items.Add(Item("&Settings...", () => ExpSuite.My.MyProject.Forms.frmSettings.ShowDialog(this)));
             mnuMain.Items.Add(SubMenu("&Item List",
-                new ToolStripMenuItem("&Create", null, mnuCreateItemList_Click),
-                new ToolStripMenuItem("&Save...", null, mnuSaveItemList_Click),
-                new ToolStripMenuItem("Create &All Stimuli", null, (s, e) => Job(ExpSuite.Events.OnCreateAllStimuli)),
-                new ToolStripMenuItem("Stimulate S&elected", null, mnuStimulateSelected_Click),
-                new ToolStripMenuItem("Stimulate A&ll", null, (s, e) => Job(ExpSuite.Events.OnStimulateAll))));
+                Item("&Create", CreateItemList),
+                Item("&Save...", SaveItemListAs),
+                Item("Create &All Stimuli", ExpSuite.Events.OnCreateAllStimuli),
+                Item("Stimulate S&elected", StimulateSelected),
+                Item("Stimulate A&ll", ExpSuite.Events.OnStimulateAll)));
             mnuMain.Items.Add(SubMenu("&Output",
-                new ToolStripMenuItem("&Connect", null, mnuConnect_Click),
-                new ToolStripMenuItem("&Disconnect", null, mnuDisconnect_Click)));
+                Item("&Connect", ConnectOutput),
+                Item("&Disconnect", DisconnectOutput)));
             mnuMain.Items.Add(SubMenu("&Experiment",
-                new ToolStripMenuItem("Show Experiment &Screen", null, (s, e) => Job(ShowExperimentScreen)),
-                new ToolStripMenuItem("&Start", null, mnuStart_Click),
-                new ToolStripMenuItem("S&napshot", null, (s, e) => Job(ExpSuite.Events.OnSnapshot))));
-            mnuResult.Click += mnuResult_Click;
+                Item("Show Experiment &Screen", ShowExperimentScreen),
+                Item("&Start", StartExperiment),
+                Item("S&napshot", ExpSuite.Events.OnSnapshot)));
+            mnuResult.Click += Run(ShowResults);
             mnuMain.Items.Add(mnuResult);
-            mnuMain.Items.Add(new ToolStripMenuItem("&Cancel (Esc)", null, (s, e) => FWintern.gblnCancel = true));
+            mnuMain.Items.Add(new ToolStripMenuItem("&Cancel (Esc)", null, (s, e) => CancelJob()));
             grdItemList.Dock = DockStyle.Fill;
             grdItemList.ReadOnly = true;
             grdItemList.AllowUserToAddRows = false;
@@ -73,7 +73,7 @@ namespace ExpSuite
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            if (e.KeyCode == Keys.Escape) FWintern.gblnCancel = true;
+            if (e.KeyCode == Keys.Escape) CancelJob();
         }
 
         public void SetStatus(string szText)
@@ -113,22 +113,25 @@ namespace ExpSuite
             }
             for (int i = 0; i < IL.ItemCount; i++)
             {
-                string[] szRow = new string[IL.ColCount];
-                for (int j = 0; j < IL.ColCount; j++) szRow[j] = IL.get_Item(i, IL.get_ColName(j));
-                grdItemList.Rows.Add(szRow);
-                ShowItemStatus(i);
+                grdItemList.Rows.Add();
+                ShowItem(i);
             }
             grdItemList.AutoResizeColumns(DataGridViewAutoSizeColumnsMode.AllCells);
             if (IL.ItemIndex < grdItemList.Rows.Count) grdItemList.CurrentCell = grdItemList.Rows[IL.ItemIndex].Cells[0];
         }
 
-        public void ShowItemStatus(int lRow)
+        // shows a row's cells and its status
+        public void ShowItem(int lRow)
         {
             if (lRow >= grdItemList.Rows.Count) return;
-            clsItemList.Status status = FWintern.ItemList.get_ItemStatus(lRow, "");
-            grdItemList.Rows[lRow].HeaderCell.Value = status.ToString();
-            grdItemList.Rows[lRow].DefaultCellStyle.BackColor = status == clsItemList.Status.Processing ? Color.Yellow :
+            clsItemList IL = FWintern.ItemList;
+            DataGridViewRow row = grdItemList.Rows[lRow];
+            for (int j = 0; j < IL.ColCount && j < row.Cells.Count; j++) row.Cells[j].Value = IL.get_Item(lRow, IL.get_ColName(j));
+            clsItemList.Status status = IL.get_ItemStatus(lRow, "");
+            row.HeaderCell.Value = status.ToString();
+            row.DefaultCellStyle.BackColor = status == clsItemList.Status.Processing ? Color.Yellow :
                 status == clsItemList.Status.FinishedOK ? Color.PaleGreen : status == clsItemList.Status.FinishedError ? Color.LightPink : Color.Empty;
+            grdItemList.InvalidateRow(lRow);
         }
 
         private static ToolStripMenuItem SubMenu(string szText, params ToolStripItem[] items)
@@ -138,12 +141,19 @@ namespace ExpSuite
             return mnu;
         }
 
-        // every job starts with the cancel flag reset
-        private static void Job(Action job)
+        // every job starts with the cancel flag reset, once the menu has closed, so that keys reach the listener's screen
+        private EventHandler Run(Action job)
         {
-            FWintern.gblnCancel = false;
-            job();
+            return (s, e) => BeginInvoke((Action)(() =>
+            {
+                FWintern.gblnCancel = false;
+                job();
+            }));
         }
+
+        private ToolStripMenuItem Item(string szText, Action job) => new ToolStripMenuItem(szText, null, Run(job));
+
+        internal void CancelJob() => FWintern.gblnCancel = true;
 
         private static void ShowError(string szError, string szTitle)
         {
@@ -153,9 +163,8 @@ namespace ExpSuite
         private int SelectedRow => grdItemList.CurrentRow == null ? 0 : grdItemList.CurrentRow.Index;
 
         // empties the stimulus folder, creates the list and repeats its rows as the repetition setting says
-        internal void mnuCreateItemList_Click(object sender, EventArgs e)
+        internal void CreateItemList()
         {
-            FWintern.gblnCancel = false;
             clsItemList IL = FWintern.ItemList;
             STIM.ClearStimulationFolder();
             if (ExpSuite.Events.OnCreateItemList() != 0) return;
@@ -175,7 +184,7 @@ namespace ExpSuite
             SetStatus("Item list created: " + Proc.TStr(IL.ItemCount) + " items");
         }
 
-        private void mnuSaveItemList_Click(object sender, EventArgs e)
+        private void SaveItemListAs()
         {
             using (SaveFileDialog dlg = new SaveFileDialog { Filter = "Item list (*.csv)|*.csv", DefaultExt = "csv" })
             {
@@ -190,17 +199,15 @@ namespace ExpSuite
             return szError;
         }
 
-        private void mnuStimulateSelected_Click(object sender, EventArgs e)
+        internal void StimulateSelected()
         {
-            FWintern.gblnCancel = false;
             int lRow = SelectedRow, lTO = 0;
             string szLeft = "", szRight = "";
             ShowError(ExpSuite.Events.OnStimulateSelected(ref lRow, ref lTO, ref szLeft, ref szRight), "Stimulate Selected");
         }
 
-        private void mnuConnect_Click(object sender, EventArgs e)
+        internal void ConnectOutput()
         {
-            FWintern.gblnCancel = false;
             string szError = Output.Connect();
             ShowError(szError, "Connect");
             if (szError.Length > 0) return;
@@ -208,24 +215,22 @@ namespace ExpSuite
             SetStatus("Connected to the player at " + INIOptions.gszPlayerHost + ":" + Proc.TStr(INIOptions.glPlayerPort));
         }
 
-        private void mnuDisconnect_Click(object sender, EventArgs e)
+        internal void DisconnectOutput()
         {
-            FWintern.gblnCancel = false;
             ExpSuite.Events.OnDisconnect();
             Output.Disconnect();
             SetStatus("Disconnected");
         }
 
-        private void ShowExperimentScreen()
+        internal void ShowExperimentScreen()
         {
             Rectangle r = Screen.AllScreens[Screen.AllScreens.Length - 1].WorkingArea;
             Proc.RECT rect = new Proc.RECT { Left = r.Right - 900, Top = r.Top + 20, Width = 900, Height = 560 };
             ExpSuite.Events.OnExpShow(ref INISettings.glExpType, ref rect, ref INISettings.glExpFlags);
         }
 
-        private void mnuStart_Click(object sender, EventArgs e)
+        internal void StartExperiment()
         {
-            FWintern.gblnCancel = false;
             if (!ExpSuite.My.MyProject.Forms.frmExp.Visible) ShowExperimentScreen();
             int lRow = SelectedRow;
             FWintern.ItemList.ItemIndex = lRow;
@@ -235,9 +240,8 @@ namespace ExpSuite
         }
 
         // re-calculates the results of the current type
-        private void mnuResult_Click(object sender, EventArgs e)
+        internal void ShowResults()
         {
-            FWintern.gblnCancel = false;
             clsItemList IL = FWintern.ItemList;
             if (INISettings.glExpType == 1) Result.CalculateResultsExp2();
             for (int i = 0; INISettings.glExpType == 5 && i < IL.ItemCount; i++)
