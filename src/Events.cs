@@ -1192,11 +1192,11 @@ namespace ExpSuite
                         {
                             return Fail();
                         }
-                        if (Conversions.ToDouble(INISettings.gconstExp[6].varValue + INISettings.gconstExp[8].varValue) - x2 / 2.0 > 0.0)
+                        if (Conversions.ToDouble(INISettings.gconstExp[6].varValue) + Conversions.ToDouble(INISettings.gconstExp[8].varValue) - x2 / 2.0 > 0.0)
                         {
                             return Fail();
                         }
-                        if (Conversions.ToDouble(INISettings.gconstExp[7].varValue + INISettings.gconstExp[8].varValue) + x2 / 2.0 > 0.0)
+                        if (Conversions.ToDouble(INISettings.gconstExp[7].varValue) + Conversions.ToDouble(INISettings.gconstExp[8].varValue) + x2 / 2.0 > 0.0)
                         {
                             return Fail();
                         }
@@ -2245,11 +2245,11 @@ namespace ExpSuite
                                 {
                                     return Fail();
                                 }
-                                if (Conversions.ToDouble(INISettings.gconstExp[6].varValue + INISettings.gconstExp[8].varValue) - y2 / 2.0 > 0)
+                                if (Conversions.ToDouble(INISettings.gconstExp[6].varValue) + Conversions.ToDouble(INISettings.gconstExp[8].varValue) - y2 / 2.0 > 0)
                                 {
                                     return Fail();
                                 }
-                                if (Conversions.ToDouble(INISettings.gconstExp[7].varValue + INISettings.gconstExp[8].varValue) + y2 / 2.0 > 0)
+                                if (Conversions.ToDouble(INISettings.gconstExp[7].varValue) + Conversions.ToDouble(INISettings.gconstExp[8].varValue) + y2 / 2.0 > 0)
                                 {
                                     return Fail();
                                 }

@@ -27,7 +27,7 @@ namespace ExpSuite
         private readonly Button cmdStart = new ResponseButton();
         private readonly Button cmdNext = new ResponseButton();
         private readonly Button cmdCancel = new ResponseButton();
-        private Button[] cmdResponse = new Button[0];
+        internal Button[] cmdResponse = new Button[0];
         private Label[] lblVisu = new Label[0];
         private int[] mlButtonSlot = new int[0];
         private int[] mlKeys = new int[0];
@@ -225,7 +225,7 @@ namespace ExpSuite
             return true;
         }
 
-        private void Mode5TrackBar_MouseWheel(object sender, MouseEventArgs e)
+        internal void Mode5TrackBar_MouseWheel(object sender, MouseEventArgs e)
         {
             int lValue = Mode5TrackBar.Value + Math.Sign(e.Delta) * glMouseWheelStepSize;
             Mode5TrackBar.Value = Math.Max(Mode5TrackBar.Minimum, Math.Min(Mode5TrackBar.Maximum, lValue));

@@ -30,9 +30,50 @@ namespace ExpSuite.Tests
             Output.Disconnect();
         }
 
+        // the settings dialog as it shows
+        public static frmSettings Settings()
+        {
+            Start(0);
+            frmSettings dlg = ExpSuite.My.MyProject.Forms.frmSettings;
+            dlg.Hide();
+            dlg.Show();
+            Application.DoEvents();
+            return dlg;
+        }
+
+        // the listener's screen as Show Experiment Screen opens it
+        public static frmExp ShowExp(int lType)
+        {
+            Start(lType);
+            Main.ShowExperimentScreen();
+            Application.DoEvents();
+            return Exp;
+        }
+
+        // the next input that the listener's screen hands over, -1 when there is none
+        public static int Response()
+        {
+            int wParam = -1;
+            DateTime dt = DateTime.MinValue;
+            Exp.GetResponse(ref wParam, ref dt);
+            return wParam;
+        }
+
         public static void Constant(int i, string szValue) => INISettings.gconstExp[i].varValue = szValue;
 
         public static void Variable(int i, params string[] szValues) => INISettings.gvarExp[i].varValue = szValues;
+
+        // a listener who presses the keys again and again while the program waits
+        public static Timer Listen(params Keys[] keys)
+        {
+            Timer timer = new Timer { Interval = 20 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Keys key in keys) Exp.ResponseKey(key);
+            };
+            timer.Start();
+            return timer;
+        }
 
         // a player stand-in on a free loopback port, connected
         public static void Connect()
