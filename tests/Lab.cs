@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Windows.Forms;
 using ExpSuite;
@@ -59,21 +60,37 @@ namespace ExpSuite.Tests
             return wParam;
         }
 
+        public static bool AllFinished() => Enumerable.Range(0, FWintern.ItemList.ItemCount).All(i => FWintern.ItemList.get_ItemStatus(i, "") == clsItemList.Status.FinishedOK);
+
         public static void Constant(int i, string szValue) => INISettings.gconstExp[i].varValue = szValue;
 
         public static void Variable(int i, params string[] szValues) => INISettings.gvarExp[i].varValue = szValues;
 
         // a listener who presses the keys again and again while the program waits
-        public static Timer Listen(params Keys[] keys)
+        public static Timer Listen(Func<Keys[]> keys)
         {
             Timer timer = new Timer { Interval = 20 };
             timer.Tick += (s, e) =>
             {
-                foreach (Keys key in keys) Exp.ResponseKey(key);
+                foreach (Keys key in keys()) Exp.ResponseKey(key);
             };
             timer.Start();
             return timer;
         }
+
+        // runs the experiment from the first row with such a listener; returns its error
+        public static string Run(Func<Keys[]> keys)
+        {
+            Main.ShowExperimentScreen();
+            using (Listen(keys))
+            {
+                int lRow = 0;
+                FWintern.ItemList.ItemIndex = 0;
+                return Events.OnStartExperiment(ref lRow);
+            }
+        }
+
+        public static string Run(params Keys[] keys) => Run(() => keys);
 
         // a player stand-in on a free loopback port, connected
         public static void Connect()
