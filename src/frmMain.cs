@@ -12,7 +12,7 @@ namespace ExpSuite
         private readonly MenuStrip mnuMain = new MenuStrip();
         internal readonly ToolStripMenuItem mnuResult = new ToolStripMenuItem();
         private readonly StatusStrip staMain = new StatusStrip();
-        private readonly ToolStripStatusLabel lblStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
+        internal readonly ToolStripStatusLabel lblStatus = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleLeft };
         private readonly ToolStripProgressBar prgProgress = new ToolStripProgressBar();
         private readonly ToolStripStatusLabel[] lblOutput = { new ToolStripStatusLabel("Left"), new ToolStripStatusLabel("Right") };
 
