@@ -998,11 +998,11 @@ namespace ExpSuite
                     }
                     if (System.Convert.ToBoolean(Strings.Len(szHelp)))
                         return Fail();
-                    szFileLeft[1] = Create.CreatePointerFileName(ref lRow);
+                    szFileLeft[1] = Create.CreateReferenceFileName(ref lRow, x, 0);
                     szHelp = Create.CreateReference(lRow, 0, x, szFileLeft[1]);
                     if (System.Convert.ToBoolean(Strings.Len(szHelp)))
                         return Fail();
-                    szFileRight[1] = Create.CreatePointerFileName(ref lRow);
+                    szFileRight[1] = Create.CreateReferenceFileName(ref lRow, x, 1);
                     szHelp = Create.CreateReference(lRow, 1, x, szFileRight[1]);
                     if (System.Convert.ToBoolean(Strings.Len(szHelp)))
                         return Fail();

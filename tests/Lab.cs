@@ -60,6 +60,22 @@ namespace ExpSuite.Tests
             return wParam;
         }
 
+        // the samples of a 16-bit mono WAV file
+        public static double[] Samples(string szFile)
+        {
+            byte[] data = File.ReadAllBytes(szFile);
+            Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(data, 0, 4));
+            Assert.Equal(48000, BitConverter.ToInt32(data, 24));
+            Assert.Equal(16, BitConverter.ToInt16(data, 34));
+            return Enumerable.Range(0, (data.Length - 44) / 2).Select(j => BitConverter.ToInt16(data, 44 + 2 * j) / 32767.0).ToArray();
+        }
+
+        public static double Correlation(string szLeft, string szRight)
+        {
+            double[] l = Samples(szLeft), r = Samples(szRight);
+            return l.Zip(r, (a, b) => a * b).Sum() / Math.Sqrt(l.Sum(a => a * a) * r.Sum(b => b * b));
+        }
+
         public static bool AllFinished() => Enumerable.Range(0, FWintern.ItemList.ItemCount).All(i => FWintern.ItemList.get_ItemStatus(i, "") == clsItemList.Status.FinishedOK);
 
         public static void Constant(int i, string szValue) => INISettings.gconstExp[i].varValue = szValue;

@@ -40,6 +40,21 @@ namespace ExpSuite.Tests
         }
 
         [Fact]
+        public void WidthMatchingPlaysTheReferenceOfTheStartCoherence()
+        {
+            Lab.Start(3);
+            Lab.Connect();
+            Lab.Constant(0, "50");
+            Lab.Variable(0, "1");
+            Lab.Variable(1, "0");
+            Lab.Main.CreateItemList();
+            Assert.Equal("", StimulateSelected(0));
+            double dIC = Microsoft.VisualBasic.Conversion.Val(FWintern.ItemList.get_Item(0, "Start IC"));
+            int lRow = 0;
+            Assert.InRange(Lab.Correlation(Create.CreateReferenceFileName(ref lRow, dIC, 0), Create.CreateReferenceFileName(ref lRow, dIC, 1)), dIC - 0.15, dIC + 0.15);
+        }
+
+        [Fact]
         public void StimulateAllPlaysEveryItem()
         {
             Lab.Start(0);

@@ -8,16 +8,6 @@ namespace ExpSuite.Tests
 {
     public class StimulusTests
     {
-        // the samples of a 16-bit mono WAV file
-        private static double[] Samples(string szFile)
-        {
-            byte[] data = File.ReadAllBytes(szFile);
-            Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(data, 0, 4));
-            Assert.Equal(48000, BitConverter.ToInt32(data, 24));
-            Assert.Equal(16, BitConverter.ToInt16(data, 34));
-            return Enumerable.Range(0, (data.Length - 44) / 2).Select(j => BitConverter.ToInt16(data, 44 + 2 * j) / 32767.0).ToArray();
-        }
-
         // amplitude and phase of the component of frequency f
         private static System.Numerics.Complex Component(double[] dSig, double f)
         {
@@ -30,7 +20,7 @@ namespace ExpSuite.Tests
         {
             string szFile = Path.Combine(INISettings.gszStimulusDir, "s" + lPhaseIndex + lCh + ".wav");
             Assert.Equal("", Create.CreateStimulus(0, lCh, lPhaseIndex, szFile));
-            return Samples(szFile);
+            return Lab.Samples(szFile);
         }
 
         [Fact]
@@ -62,9 +52,7 @@ namespace ExpSuite.Tests
                 string szLeft = Create.CreateReferenceFileName(ref lRow, dIC, 0), szRight = Create.CreateReferenceFileName(ref lRow, dIC, 1);
                 Assert.Equal("", Create.CreateReference(0, 0, dIC, szLeft));
                 Assert.Equal("", Create.CreateReference(0, 1, dIC, szRight));
-                double[] l = Samples(szLeft), r = Samples(szRight);
-                double dCorr = l.Zip(r, (a, b) => a * b).Sum() / Math.Sqrt(l.Sum(a => a * a) * r.Sum(b => b * b));
-                Assert.InRange(dCorr, dIC - 0.1, dIC + 0.1);
+                Assert.InRange(Lab.Correlation(szLeft, szRight), dIC - 0.1, dIC + 0.1);
             }
         }
 
@@ -78,7 +66,7 @@ namespace ExpSuite.Tests
             Events.OnCreateAllStimuli();
             string[] szFiles = Directory.GetFiles(INISettings.gszStimulusDir, "*.wav");
             Assert.Equal(8, szFiles.Length);
-            Assert.All(szFiles, sz => Assert.InRange(Samples(sz).Length, 2400, 2440));
+            Assert.All(szFiles, sz => Assert.InRange(Lab.Samples(sz).Length, 2400, 2440));
             Lab.Main.CreateItemList();
             Assert.Empty(Directory.GetFiles(INISettings.gszStimulusDir, "*.wav"));
         }
