@@ -150,6 +150,7 @@ namespace ExpSuite
             TopMost = blnOnTop;
             ShowBlank();
             Show();
+            Activate();
         }
 
         public void ShowStartScreen() => ShowText(mszStartText, Color.Empty, 256);
@@ -265,11 +266,11 @@ namespace ExpSuite
         private void Arrange()
         {
             int w = ClientSize.Width, h = ClientSize.Height;
-            lblRequest.SetBounds(10, 10, w - 20, 90);
+            lblRequest.SetBounds(10, 10, w - 20, 140);
             for (int i = 0; i < lblVisu.Length; i++)
-                lblVisu[i].SetBounds((w - 70 * lblVisu.Length) / 2 + 70 * i, 110, 60, 40);
-            Mode5TrackBar.SetBounds(20, 165, w - 40, 45);
-            lblText.SetBounds(10, 215, w - 20, h - 345);
+                lblVisu[i].SetBounds((w - 70 * lblVisu.Length) / 2 + 70 * i, 160, 60, 40);
+            Mode5TrackBar.SetBounds(20, 215, w - 40, 45);
+            lblText.SetBounds(10, 265, w - 20, h - 395);
             int lSlots = 7;
             foreach (int lSlot in mlButtonSlot) lSlots = Math.Max(lSlots, lSlot + 1);
             lSlots = Math.Max(lSlots, Math.Max(mlStartSlot, mlNextSlot) + 1);

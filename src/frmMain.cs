@@ -21,7 +21,7 @@ namespace ExpSuite
             Text = "ExpSuite";
             ClientSize = new Size(900, 560);
             KeyPreview = true;
-            mnuMain.Items.Add(Item("&Settings...", () => ExpSuite.My.MyProject.Forms.frmSettings.ShowDialog(this)));
+            mnuMain.Items.Add(Item("&Settings...", ShowSettings));
             mnuMain.Items.Add(SubMenu("&Item List",
                 Item("&Create", CreateItemList),
                 Item("&Save...", SaveItemListAs),
@@ -67,7 +67,7 @@ namespace ExpSuite
             ExpSuite.Events.OnLoad();
             INISettings.glRepetition = (int)Conversion.Val(ExpSuite.My.MyProject.Forms.frmSettings.txtRepetition.Text);
             FWintern.ItemList.SetOptimalColWidth();
-            SetStatus("Experiment type: " + FWintern.gszExpTypeNames[INISettings.glExpType]);
+            ShowExpType();
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
@@ -153,6 +153,13 @@ namespace ExpSuite
 
         private ToolStripMenuItem Item(string szText, Action job) => new ToolStripMenuItem(szText, null, Run(job));
 
+        private void ShowSettings()
+        {
+            if (ExpSuite.My.MyProject.Forms.frmSettings.ShowDialog(this) == DialogResult.OK) ShowExpType();
+        }
+
+        private void ShowExpType() => SetStatus("Experiment type: " + FWintern.gszExpTypeNames[INISettings.glExpType]);
+
         internal void CancelJob() => FWintern.gblnCancel = true;
 
         private static void ShowError(string szError, string szTitle)
@@ -227,6 +234,8 @@ namespace ExpSuite
             Rectangle r = Screen.AllScreens[Screen.AllScreens.Length - 1].WorkingArea;
             Proc.RECT rect = new Proc.RECT { Left = r.Right - 900, Top = r.Top + 20, Width = 900, Height = 560 };
             ExpSuite.Events.OnExpShow(ref INISettings.glExpType, ref rect, ref INISettings.glExpFlags);
+            ExpSuite.My.MyProject.Forms.frmExp.ShowStimScreen(256, 0);
+            ExpSuite.My.MyProject.Forms.frmExp.Activate();
         }
 
         internal void StartExperiment()

@@ -171,6 +171,7 @@ namespace ExpSuite
             grd.RowHeadersVisible = false;
             foreach (string sz in szColumns) grd.Columns.Add(sz, sz);
             for (int j = 0; j < szColumns.Length; j++) grd.Columns[j].ReadOnly = j != 1;
+            grd.Columns[0].Width = 200;
             grd.Columns[3].AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
         }
     }
