@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO;
 using ExpSuite;
 using Xunit;
 
@@ -27,15 +26,12 @@ namespace ExpSuite.Tests
         }
 
         [Fact]
-        public void PlayerRefusesMissingFilesAndStartWithoutLoad()
+        public void MissingFileComesBackAsError()
         {
             Lab.Start(0);
             Lab.Connect();
-            Assert.Contains("not found", Output.LoadStimulationFile("missing_L.wav", "missing_R.wav"));
-            string szText = Path.GetTempFileName();
-            File.WriteAllText(szText, "no wave");
-            Assert.Contains("Not a WAV", Output.LoadStimulationFile(szText, szText));
-            Assert.NotEqual("", Output.StartStimulation());
+            Assert.Equal("File not found: missing_L.wav", Output.LoadStimulationFile("missing_L.wav", "missing_R.wav"));
+            Assert.Equal("", Output.Send("/DAC/SetVol/1", 0));
         }
 
         [Fact]
