@@ -30,8 +30,7 @@ namespace ExpSuite
             FullComplex(out int lFirst, out int lCount);
             int lTested = TestedComponent(lRow);
             if (lTested < 0 || lTested >= lCount) return "Row " + Proc.TStr(lRow + 1) + ": the tested component lies outside the full complex";
-            int lBand = (int)Conversion.Val(FWintern.ItemList.get_Item(lRow, "Number of Harmonics")) - 1;
-            int lStart = BandStart(lCount, lBand);
+            int lStart = BandStart(lRow, lCount, out int lBand);
             List<int> lComp = new List<int>();
             for (int i = Math.Max(lStart, 0); i < Math.Min(lStart + lBand, lCount); i++) lComp.Add(i);
             if (!lComp.Contains(lTested)) lComp.Add(lTested);
@@ -66,8 +65,12 @@ namespace ExpSuite
             lCount = (int)Math.Floor(Conversion.Val(INISettings.gconstExp[4].varValue) / dF0 + 1e-9) - lFirst + 1;
         }
 
-        // the band of lBand components in the middle of the full complex
-        private static int BandStart(int lCount, int lBand) => (lCount - 1) / 2 - Math.Max(lBand - 1, 0) / 2;
+        // the band: the item's "Number of Harmonics" - 1 components in the middle of the full complex
+        private static int BandStart(int lRow, int lCount, out int lBand)
+        {
+            lBand = (int)Conversion.Val(FWintern.ItemList.get_Item(lRow, "Number of Harmonics")) - 1;
+            return (lCount - 1) / 2 - Math.Max(lBand - 1, 0) / 2;
+        }
 
         // index in the full complex of the tested component: the item's "Added frequency", or else the one
         // that the build-up adds below the band (GlobalVariables.randomchoice 0) or above it (1)
@@ -76,8 +79,7 @@ namespace ExpSuite
             FullComplex(out int lFirst, out int lCount);
             double dAdded = Conversion.Val(FWintern.ItemList.get_Item(lRow, "Added frequency"));
             if (dAdded > 0) return (int)Math.Round(dAdded / Conversion.Val(INISettings.gconstExp[2].varValue)) - lFirst;
-            int lBand = (int)Conversion.Val(FWintern.ItemList.get_Item(lRow, "Number of Harmonics")) - 1;
-            int lStart = BandStart(lCount, lBand);
+            int lStart = BandStart(lRow, lCount, out int lBand);
             return Events.GlobalVariables.randomchoice == 0 ? lStart - 1 : lStart + lBand;
         }
 
