@@ -141,13 +141,21 @@ namespace ExpSuite
             return mnu;
         }
 
-        // every job starts with the cancel flag reset, once the menu has closed, so that keys reach the listener's screen
+        // every job starts with the cancel flag reset, once the menu has closed, so that keys reach the listener's screen;
+        // an exception of the job is shown, as Program.Main shows the others
         private EventHandler Run(Action job)
         {
             return (s, e) => BeginInvoke((Action)(() =>
             {
                 FWintern.gblnCancel = false;
-                job();
+                try
+                {
+                    job();
+                }
+                catch (Exception ex)
+                {
+                    Interaction.MsgBox(ex.Message, MsgBoxStyle.Critical, "Error");
+                }
             }));
         }
 
@@ -240,7 +248,7 @@ namespace ExpSuite
 
         internal void StartExperiment()
         {
-            if (!ExpSuite.My.MyProject.Forms.frmExp.Visible) ShowExperimentScreen();
+            ShowExperimentScreen();
             int lRow = SelectedRow;
             FWintern.ItemList.ItemIndex = lRow;
             string szError = ExpSuite.Events.OnStartExperiment(ref lRow);
