@@ -154,7 +154,7 @@ namespace ExpSuite
                 }
                 catch (Exception ex)
                 {
-                    Interaction.MsgBox(ex.Message, MsgBoxStyle.Critical, "Error");
+                    ShowError(ex.Message, "Error");
                 }
             }));
         }
