@@ -766,7 +766,7 @@ namespace ExpSuite
                     if (System.Convert.ToBoolean(Strings.Len(szHelp)))
                         return Fail();
 
-                    lTO = System.Convert.ToInt32(Math.Round(2.0 * Conversions.ToDouble(INISettings.gconstExp[5].varValue + INISettings.gconstExp[6].varValue) + 100.0));
+                    lTO = System.Convert.ToInt32(Math.Round(2.0 * (Conversions.ToDouble(INISettings.gconstExp[5].varValue) + Math.Abs(Conversions.ToDouble(INISettings.gconstExp[6].varValue))) + 100.0));
 
                     szHelp = Output.LoadStimulationFile(szFileLeft[0], szFileRight[0]);
                     if (System.Convert.ToBoolean(Strings.Len(szHelp)))
@@ -841,7 +841,7 @@ namespace ExpSuite
 
                     if (FWintern.gblnCancel) { return FullCancel(); }
 
-                    lTO = System.Convert.ToInt32(Math.Round(6.0 * Conversions.ToDouble(INISettings.gconstExp[5].varValue + INISettings.gconstExp[6].varValue) + (2 * INISettings.glPreStimBreak) + 100.0));
+                    lTO = System.Convert.ToInt32(Math.Round(6.0 * (Conversions.ToDouble(INISettings.gconstExp[5].varValue) + Math.Abs(Conversions.ToDouble(INISettings.gconstExp[6].varValue))) + (2 * INISettings.glPreStimBreak) + 100.0));
                     for (k = 0; k <= 2; k++)
                     {
                         szHelp = Output.LoadStimulationFile(szFileLeft[k], szFileRight[k]);
@@ -1632,7 +1632,7 @@ namespace ExpSuite
                             }
                             if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
                             if (Operators.CompareString(withBlock.get_Item(lRow, "Added Frequency"), null, false) == 0) { withBlock.set_Item(lRow, "Added Frequency", withBlock.get_Item(1, "Added Frequency")); }
-                            y = System.Convert.ToInt32(Math.Round(2.0 * Conversions.ToDouble(INISettings.gconstExp[5].varValue + INISettings.gconstExp[6].varValue) + 100.0));
+                            y = System.Convert.ToInt32(Math.Round(2.0 * (Conversions.ToDouble(INISettings.gconstExp[5].varValue) + Math.Abs(Conversions.ToDouble(INISettings.gconstExp[6].varValue))) + 100.0));
                             szHelp = Output.LoadStimulationFile(szFileLeft[0], szFileRight[0]);
                             if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
 
@@ -1750,7 +1750,7 @@ namespace ExpSuite
 
                             if (Operators.CompareString(withBlock.get_Item(lRow, "Added Frequency"), null, false) == 0) { withBlock.set_Item(lRow, "Added Frequency", withBlock.get_Item(0, "Added Frequency")); }
 
-                            y = System.Convert.ToInt32(Math.Round(6.0 * Conversions.ToDouble(INISettings.gconstExp[5].varValue + INISettings.gconstExp[6].varValue) + (2 * INISettings.glPreStimBreak) + 100.0));
+                            y = System.Convert.ToInt32(Math.Round(6.0 * (Conversions.ToDouble(INISettings.gconstExp[5].varValue) + Math.Abs(Conversions.ToDouble(INISettings.gconstExp[6].varValue))) + (2 * INISettings.glPreStimBreak) + 100.0));
 
                             q = 0;
                             do
