@@ -201,7 +201,7 @@ namespace ExpSuite
             string[] varNames;
 
             szError = ExpSuite.My.MyProject.Forms.frmExp.Init(FWintern.glExpMode[lType], FWintern.glExpAFC[lType], FWintern.glExpIFC[lType], lFlags);
-            if (System.Convert.ToBoolean(Strings.Len(szError)))
+            if (Strings.Len(szError) > 0)
             {
                 Interaction.MsgBox(szError, MsgBoxStyle.Critical);
                 return;
@@ -340,7 +340,7 @@ namespace ExpSuite
                     }
             }
 
-            if (System.Convert.ToBoolean(Strings.Len(szError)))
+            if (Strings.Len(szError) > 0)
             {
                 Interaction.MsgBox(szError + "\r\n(Events.vb -> OnExpShow)", MsgBoxStyle.Critical, "Set Response Buttons");
                 return;
@@ -375,7 +375,7 @@ namespace ExpSuite
                         if (System.IO.File.Exists(INISettings.gconstExp[9].varValue) == true)
                         {
                             szError = CSV.ReadArr(INISettings.gconstExp[9].varValue, ref EventsSettings.PreviousItemList);
-                            if (System.Convert.ToBoolean(Strings.Len(szError)))
+                            if (Strings.Len(szError) > 0)
                             {
                                 szError = "Linked item list\r\n" + INISettings.gconstExp[9].varValue + " could not be loaded!";
                                 return ShowError();
@@ -498,7 +498,7 @@ namespace ExpSuite
                         if (System.IO.File.Exists(INISettings.gconstExp[9].varValue) == true)
                         {
                             szError = CSV.ReadArr(INISettings.gconstExp[9].varValue, ref EventsSettings.PreviousItemList);
-                            if (System.Convert.ToBoolean(Strings.Len(szError)))
+                            if (Strings.Len(szError) > 0)
                             {
                                 szError = "Linked item list\r\n" + INISettings.gconstExp[9].varValue + " could not be loaded!";
                                 return ShowError();
@@ -755,7 +755,7 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateStimulus(lRow, 0, Conversions.ToInteger(IL.get_Item(lRow, "Phase Index")), szFileLeft[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     szFileRight[0] = Create.CreateStimFileName(ref lRow, 1);
@@ -763,13 +763,13 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateStimulus(lRow, 1, Conversions.ToInteger(IL.get_Item(lRow, "Phase Index")), szFileRight[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     lTO = System.Convert.ToInt32(Math.Round(2.0 * (Conversions.ToDouble(INISettings.gconstExp[5].varValue) + Math.Abs(Conversions.ToDouble(INISettings.gconstExp[6].varValue))) + 100.0));
 
                     szHelp = Output.LoadStimulationFile(szFileLeft[0], szFileRight[0]);
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(0, 3);
                     ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(1, 3);
@@ -784,9 +784,9 @@ namespace ExpSuite
                     }
 
                     szHelp = Output.StartStimulation();
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                    if (Strings.Len(szHelp) > 0) { return Fail(); }
                     szHelp = Output.WaitForReady(lTO);
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                    if (Strings.Len(szHelp) > 0) { return Fail(); }
                     if (FWintern.WaitHP(ref StartDelay, INISettings.glPostStimVisu)) { return FullCancel(); }
                     ExpSuite.My.MyProject.Forms.frmExp.ShowStimScreen(256, 0);
 
@@ -800,14 +800,14 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateStimulus(lRow, 0, Conversions.ToInteger(szSeq[0]), szFileLeft[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[0] = Create.CreateStimSeqFileName(ref lRow, 1, ref szSeq[0]);
                     if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                     {
                         szHelp = Create.CreateStimulus(lRow, 1, Conversions.ToInteger(szSeq[0]), szFileRight[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     szFileLeft[1] = Create.CreateStimSeqFileName(ref lRow, 0, ref szSeq[1]);
@@ -815,28 +815,28 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateStimulus(lRow, 0, Conversions.ToInteger(szSeq[1]), szFileLeft[1]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[1] = Create.CreateStimSeqFileName(ref lRow, 1, ref szSeq[1]);
                     if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                     {
                         szHelp = Create.CreateStimulus(lRow, 1, Conversions.ToInteger(szSeq[1]), szFileRight[1]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileLeft[2] = Create.CreateStimSeqFileName(ref lRow, 0, ref szSeq[2]);
                     if (!STIM.CheckStimulationFile(ref szFileLeft[2]))
                     {
                         szHelp = Create.CreateStimulus(lRow, 0, Conversions.ToInteger(szSeq[2]), szFileLeft[2]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[2] = Create.CreateStimSeqFileName(ref lRow, 1, ref szSeq[2]);
                     if (!STIM.CheckStimulationFile(ref szFileRight[2]))
                     {
                         szHelp = Create.CreateStimulus(lRow, 1, Conversions.ToInteger(szSeq[2]), szFileRight[2]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     if (FWintern.gblnCancel) { return FullCancel(); }
@@ -845,7 +845,7 @@ namespace ExpSuite
                     for (k = 0; k <= 2; k++)
                     {
                         szHelp = Output.LoadStimulationFile(szFileLeft[k], szFileRight[k]);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(0, 3);
                         ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(1, 3);
@@ -864,9 +864,9 @@ namespace ExpSuite
                             Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), INISettings.gfreqParR[0].sAmp + 100.0);
                         }
                         szHelp = Output.StartStimulation();
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                         szHelp = Output.WaitForReady(lTO);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                         if (FWintern.WaitHP(ref StartDelay, INISettings.glPostStimVisu)) { return FullCancel(); }
                         ExpSuite.My.MyProject.Forms.frmExp.ShowStimScreen(256, 0);
                     }
@@ -881,28 +881,28 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateTarget(lRow, 0, szFileLeft[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[0] = Create.CreateTargetFileName(ref lRow, 1);
                     if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                     {
                         szHelp = Create.CreateTarget(lRow, 1, szFileRight[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileLeft[1] = Create.CreatePointerFileName(ref lRow);
                     if (!STIM.CheckStimulationFile(ref szFileLeft[1]))
                     {
                         szHelp = Create.CreatePointerSignal(lRow, 0, szFileLeft[1]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[1] = Create.CreatePointerFileName(ref lRow);
                     if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                     {
                         szHelp = Create.CreatePointerSignal(lRow, 1, szFileRight[1]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     lTO = System.Convert.ToInt32(Math.Round(2.0 * (6.0 * Conversions.ToDouble(INISettings.gconstExp[0].varValue) + 4 * INISettings.glPreStimBreak + 4 * INISettings.glInterStimBreak)));
@@ -932,7 +932,7 @@ namespace ExpSuite
                         {
                             szHelp = Output.LoadStimulationFile(szFileLeft[1], szFileRight[1]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
 
                         if (FWintern.gblnCancel) { ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Stimulation canceled"); return ""; }
@@ -952,7 +952,7 @@ namespace ExpSuite
                         ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Starting stimulation");
 
                         szHelp = Output.StartStimulation();
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                         Application.DoEvents();
                         if (FWintern.gblnCancel)
                         {
@@ -960,11 +960,11 @@ namespace ExpSuite
                         }
                         ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Stimulation in process - Please wait...");
                         szHelp = Output.WaitForReady(lTO);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
 
                         if (Conversions.ToDouble(INISettings.gconstExp[9].varValue) == 1.0) { k = k + 2; }
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPLeft - 1), 0);
@@ -989,22 +989,22 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateTarget(lRow, 0, szFileLeft[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[0] = Create.CreateTargetFileName(ref lRow, 1);
                     if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                     {
                         szHelp = Create.CreateTarget(lRow, 1, szFileRight[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileLeft[1] = Create.CreateReferenceFileName(ref lRow, x, 0);
                     szHelp = Create.CreateReference(lRow, 0, x, szFileLeft[1]);
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[1] = Create.CreateReferenceFileName(ref lRow, x, 1);
                     szHelp = Create.CreateReference(lRow, 1, x, szFileRight[1]);
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     lTO = System.Convert.ToInt32(Math.Round(2.0 * (6.0 * Conversions.ToDouble(INISettings.gconstExp[0].varValue) + 4 * INISettings.glPreStimBreak + 4 * INISettings.glInterStimBreak)));
@@ -1031,7 +1031,7 @@ namespace ExpSuite
                         {
                             szHelp = Output.LoadStimulationFile(szFileLeft[1], szFileRight[1]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
 
                         if (FWintern.gblnCancel) { ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Stimulation canceled"); return ""; }
@@ -1051,7 +1051,7 @@ namespace ExpSuite
                         ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Starting stimulation");
 
                         szHelp = Output.StartStimulation();
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                         Application.DoEvents();
                         if (FWintern.gblnCancel)
                         {
@@ -1059,11 +1059,11 @@ namespace ExpSuite
                         }
                         ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Stimulation in process - Please wait...");
                         szHelp = Output.WaitForReady(lTO);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
 
                         if (Conversions.ToDouble(INISettings.gconstExp[9].varValue) == 1.0) { k = k + 2; }
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
 
                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPLeft - 1), 0);
@@ -1084,14 +1084,14 @@ namespace ExpSuite
                         {
                             szHelp = Create.CreateReference(lRow, 0, x, szFileLeft[0]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         szFileRight[0] = Create.CreateReferenceFileName(ref lRow, x, 1);
                         if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                         {
                             szHelp = Create.CreateReference(lRow, 1, x, szFileRight[0]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         if (FWintern.gblnCancel) { return FullCancel(); }
 
@@ -1101,14 +1101,14 @@ namespace ExpSuite
                         {
                             szHelp = Create.CreateReference(lRow, 0, x, szFileLeft[1]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         szFileRight[1] = Create.CreateReferenceFileName(ref lRow, x, 1);
                         if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                         {
                             szHelp = Create.CreateReference(lRow, 1, x, szFileRight[1]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         if (FWintern.gblnCancel) { return FullCancel(); }
                     }
@@ -1119,14 +1119,14 @@ namespace ExpSuite
                         {
                             szHelp = Create.CreateTarget(lRow, 0, szFileLeft[0]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         szFileRight[0] = Create.CreateTargetFileName(ref lRow, 1);
                         if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                         {
                             szHelp = Create.CreateTarget(lRow, 1, szFileRight[0]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         if (FWintern.gblnCancel) { return FullCancel(); }
 
@@ -1136,14 +1136,14 @@ namespace ExpSuite
                         {
                             szHelp = Create.CreateReference(lRow, 0, x, szFileLeft[1]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         szFileRight[1] = Create.CreateReferenceFileName(ref lRow, x, 1);
                         if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                         {
                             szHelp = Create.CreateReference(lRow, 1, x, szFileRight[1]);
                         }
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         if (FWintern.gblnCancel) { return FullCancel(); }
                     }
@@ -1156,7 +1156,7 @@ namespace ExpSuite
                     {
                         ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Loading stimulus");
                         szHelp = Output.LoadStimulationFile(szFileLeft[q], szFileRight[q]);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         if (FWintern.gblnCancel) { return FullCancel(); }
                         ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(0, 3);
@@ -1213,9 +1213,9 @@ namespace ExpSuite
                             Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), Conversions.ToDouble(INISettings.gconstExp[7].varValue) + 100.0 + Conversions.ToDouble(INISettings.gconstExp[8].varValue) + x2 / 2.0);
                         }
                         szHelp = Output.StartStimulation();
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                         szHelp = Output.WaitForReady(lTO);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                     }
                     break;
                 case 5:
@@ -1228,14 +1228,14 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateTarget(lRow, 0, szFileLeft[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[0] = Create.CreateTargetFileName(ref lRow, 1);
                     if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                     {
                         szHelp = Create.CreateTarget(lRow, 1, szFileRight[0]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     if (FWintern.gblnCancel)
                     {
@@ -1246,14 +1246,14 @@ namespace ExpSuite
                     {
                         szHelp = Create.CreateSPHCStimulus(lRow, x, 0, szFileLeft[1]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     szFileRight[1] = Create.CreateSPHCReferenceFileName(ref lRow, x, 1);
                     if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                     {
                         szHelp = Create.CreateSPHCStimulus(lRow, x, 1, szFileRight[1]);
                     }
-                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                    if (Strings.Len(szHelp) > 0)
                         return Fail();
                     if (FWintern.gblnCancel)
                     {
@@ -1264,7 +1264,7 @@ namespace ExpSuite
                     {
                         ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Loading stimulus");
                         szHelp = Output.LoadStimulationFile(szFileLeft[q], szFileRight[q]);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         if (FWintern.gblnCancel)
                         {
@@ -1293,10 +1293,10 @@ namespace ExpSuite
                             Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), Conversions.ToDouble(INISettings.gconstExp[6].varValue) + 100.0 + Conversions.ToDouble(INISettings.gconstExp[7].varValue));
                         }
                         szHelp = Output.StartStimulation();
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                         szHelp = Output.WaitForReady(lTO);
-                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                        if (Strings.Len(szHelp) > 0)
                             return Fail();
                     }
                     break;
@@ -1345,14 +1345,14 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateStimulus(l, 0, Conversions.ToInteger(withBlock.get_Item(l, "Phase Index")), szFileLeft[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[0] = Create.CreateStimFileName(ref l, 1);
                             if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                             {
                                 szHelp = Create.CreateStimulus(l, 1, Conversions.ToInteger(withBlock.get_Item(l, "Phase Index")), szFileRight[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
 
                             break;
@@ -1365,14 +1365,14 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateStimulus(l, 0, Conversions.ToInteger(szSeq[0]), szFileLeft[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[0] = Create.CreateStimSeqFileName(ref l, 1, ref szSeq[0]);
                             if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                             {
                                 szHelp = Create.CreateStimulus(l, 1, Conversions.ToInteger(szSeq[0]), szFileRight[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
 
                             szFileLeft[1] = Create.CreateStimSeqFileName(ref l, 0, ref szSeq[1]);
@@ -1380,28 +1380,28 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateStimulus(l, 0, Conversions.ToInteger(szSeq[1]), szFileLeft[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[1] = Create.CreateStimSeqFileName(ref l, 1, ref szSeq[1]);
                             if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                             {
                                 szHelp = Create.CreateStimulus(l, 1, Conversions.ToInteger(szSeq[1]), szFileRight[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileLeft[2] = Create.CreateStimSeqFileName(ref l, 0, ref szSeq[2]);
                             if (!STIM.CheckStimulationFile(ref szFileLeft[2]))
                             {
                                 szHelp = Create.CreateStimulus(l, 0, Conversions.ToInteger(szSeq[2]), szFileLeft[2]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[2] = Create.CreateStimSeqFileName(ref l, 1, ref szSeq[2]);
                             if (!STIM.CheckStimulationFile(ref szFileRight[2]))
                             {
                                 szHelp = Create.CreateStimulus(l, 1, Conversions.ToInteger(szSeq[2]), szFileRight[2]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
 
                             if (FWintern.gblnCancel) { ShowCanceled(); return; }
@@ -1418,28 +1418,28 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateTarget(l, 0, szFileLeft[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[0] = Create.CreateTargetFileName(ref l, 1);
                             if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                             {
                                 szHelp = Create.CreateTarget(l, 1, szFileRight[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileLeft[1] = Create.CreatePointerFileName(ref l);
                             if (!STIM.CheckStimulationFile(ref szFileLeft[1]))
                             {
                                 szHelp = Create.CreatePointerSignal(l, 0, szFileLeft[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[1] = Create.CreatePointerFileName(ref l);
                             if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                             {
                                 szHelp = Create.CreatePointerSignal(l, 1, szFileRight[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
 
                             break;
@@ -1455,28 +1455,28 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateTarget(l, 0, szFileLeft[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[0] = Create.CreateTargetFileName(ref l, 1);
                             if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                             {
                                 szHelp = Create.CreateTarget(l, 1, szFileRight[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileLeft[1] = Create.CreateReferenceFileName(ref l, x, 0);
                             if (!STIM.CheckStimulationFile(ref szFileLeft[1]))
                             {
                                 szHelp = Create.CreateReference(l, 0, x, szFileLeft[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
                             szFileRight[1] = Create.CreateReferenceFileName(ref l, x, 1);
                             if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                             {
                                 szHelp = Create.CreateReference(l, 1, x, szFileRight[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             { ShowError(); return; }
 
                             break;
@@ -1624,17 +1624,17 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateStimulus(lRow, 0, System.Convert.ToInt32(Math.Round(Conversion.Val(withBlock.get_Item(lRow, "Phase Index")))), szFileLeft[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                            if (Strings.Len(szHelp) > 0) { return Fail(); }
                             szFileRight[0] = Create.CreateStimFileName(ref lRow, 1);
                             if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                             {
                                 szHelp = Create.CreateStimulus(lRow, 1, System.Convert.ToInt32(Math.Round(Conversion.Val(withBlock.get_Item(lRow, "Phase Index")))), szFileRight[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                            if (Strings.Len(szHelp) > 0) { return Fail(); }
                             if (Operators.CompareString(withBlock.get_Item(lRow, "Added Frequency"), null, false) == 0) { withBlock.set_Item(lRow, "Added Frequency", withBlock.get_Item(1, "Added Frequency")); }
                             y = System.Convert.ToInt32(Math.Round(2.0 * (Conversions.ToDouble(INISettings.gconstExp[5].varValue) + Math.Abs(Conversions.ToDouble(INISettings.gconstExp[6].varValue))) + 100.0));
                             szHelp = Output.LoadStimulationFile(szFileLeft[0], szFileRight[0]);
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                            if (Strings.Len(szHelp) > 0) { return Fail(); }
 
                             ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(0, 3);
                             ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(1, 3);
@@ -1648,9 +1648,9 @@ namespace ExpSuite
                                 Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), INISettings.gfreqParR[0].sAmp + 100.0);
                             }
                             szHelp = Output.StartStimulation();
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                            if (Strings.Len(szHelp) > 0) { return Fail(); }
                             szHelp = Output.WaitForReady(y);
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                            if (Strings.Len(szHelp) > 0) { return Fail(); }
                             if (FWintern.WaitHP(ref StartDelay, INISettings.glPostStimVisu)) { return FullCancel(); }
                             ExpSuite.My.MyProject.Forms.frmExp.ShowStimScreen(256, 0);
                             ExpSuite.My.MyProject.Forms.frmExp.EnableResponse(true);
@@ -1708,14 +1708,14 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateStimulus(lRow, 0, Conversions.ToInteger(szSeq[0]), szFileLeft[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             szFileRight[0] = Create.CreateStimSeqFileName(ref lRow, 1, ref szSeq[0]);
                             if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                             {
                                 szHelp = Create.CreateStimulus(lRow, 1, Conversions.ToInteger(szSeq[0]), szFileRight[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
 
                             szFileLeft[1] = Create.CreateStimSeqFileName(ref lRow, 0, ref szSeq[1]);
@@ -1723,27 +1723,27 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateStimulus(lRow, 0, Conversions.ToInteger(szSeq[1]), szFileLeft[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             szFileRight[1] = Create.CreateStimSeqFileName(ref lRow, 1, ref szSeq[1]);
                             if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                             {
                                 szHelp = Create.CreateStimulus(lRow, 1, Conversions.ToInteger(szSeq[1]), szFileRight[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                            if (Strings.Len(szHelp) > 0) { return Fail(); }
                             szFileLeft[2] = Create.CreateStimSeqFileName(ref lRow, 0, ref szSeq[2]);
                             if (!STIM.CheckStimulationFile(ref szFileLeft[2]))
                             {
                                 szHelp = Create.CreateStimulus(lRow, 0, Conversions.ToInteger(szSeq[2]), szFileLeft[2]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             szFileRight[2] = Create.CreateStimSeqFileName(ref lRow, 1, ref szSeq[2]);
                             if (!STIM.CheckStimulationFile(ref szFileRight[2]))
                             {
                                 szHelp = Create.CreateStimulus(lRow, 1, Conversions.ToInteger(szSeq[2]), szFileRight[2]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
 
                             if (FWintern.gblnCancel) { return FullCancel(); }
@@ -1756,7 +1756,7 @@ namespace ExpSuite
                             do
                             {
                                 szHelp = Output.LoadStimulationFile(szFileLeft[q], szFileRight[q]);
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                                if (Strings.Len(szHelp) > 0) { return Fail(); }
 
                                 ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(0, 3);
                                 ExpSuite.My.MyProject.Forms.frmMain.SetOutputStatus(1, 3);
@@ -1778,9 +1778,9 @@ namespace ExpSuite
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), INISettings.gfreqParR[0].sAmp + 100.0);
                                 }
                                 szHelp = Output.StartStimulation();
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                                if (Strings.Len(szHelp) > 0) { return Fail(); }
                                 szHelp = Output.WaitForReady(y);
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                                if (Strings.Len(szHelp) > 0) { return Fail(); }
                                 if (FWintern.WaitHP(ref StartDelay, INISettings.glPostStimVisu)) { return FullCancel(); }
                                 ExpSuite.My.MyProject.Forms.frmExp.ShowStimScreen(256, 0);
                                 q = q + 1;
@@ -1878,14 +1878,14 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateTarget(lRow, 0, szFileLeft[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             szFileRight[0] = Create.CreateTargetFileName(ref lRow, 1);
                             if (!STIM.CheckStimulationFile(ref szFileRight[0]))
                             {
                                 szHelp = Create.CreateTarget(lRow, 1, szFileRight[0]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             if (FWintern.gblnCancel) { return FullCancel(); }
                             if (wParam == 258) { return FullCancel(); }
@@ -1908,14 +1908,14 @@ namespace ExpSuite
                                             {
                                                 szHelp = Create.CreatePointerSignal(lRow, 0, szFileLeft[1]);
                                             }
-                                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                            if (Strings.Len(szHelp) > 0)
                                                 return Fail();
                                             szFileRight[1] = Create.CreatePointerFileName(ref lRow);
                                             if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                                             {
                                                 szHelp = Create.CreatePointerSignal(lRow, 1, szFileRight[1]);
                                             }
-                                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                            if (Strings.Len(szHelp) > 0)
                                                 return Fail();
                                             break;
                                         case 3:
@@ -1923,11 +1923,11 @@ namespace ExpSuite
                                             xILDATI = Conversions.ToDouble(INISettings.gconstExp[5].varValue);
                                             szFileLeft[1] = Create.CreateReferenceFileName(ref lRow, xICATI, 0);
                                             szHelp = Create.CreateReference(lRow, 0, xICATI, szFileLeft[1]);
-                                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                            if (Strings.Len(szHelp) > 0)
                                                 return Fail();
                                             szFileRight[1] = Create.CreateReferenceFileName(ref lRow, xICATI, 1);
                                             szHelp = Create.CreateReference(lRow, 1, xICATI, szFileRight[1]);
-                                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                            if (Strings.Len(szHelp) > 0)
                                                 return Fail();
 
                                             if (xICATI == 1.0)
@@ -1970,7 +1970,7 @@ namespace ExpSuite
                                         {
                                             szHelp = Output.LoadStimulationFile(szFileLeft[1], szFileRight[1]);
                                         }
-                                        if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                        if (Strings.Len(szHelp) > 0)
                                             return Fail();
 
                                         if (FWintern.gblnCancel) { return FullCancel(); }
@@ -2010,12 +2010,12 @@ namespace ExpSuite
                                         Application.DoEvents();
                                         ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Starting stimulation");
                                         szHelp = Output.StartStimulation();
-                                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                                         Application.DoEvents();
                                         if (FWintern.gblnCancel) { ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Stimulation canceled"); return Stop(); }
 
                                         szHelp = Output.WaitForReady(y);
-                                        if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                                        if (Strings.Len(szHelp) > 0) { return Fail(); }
                                         if (FWintern.gblnCancel) { return FullCancel(); }
                                         if (wParam == 258) { return FullCancel(); }
 
@@ -2024,7 +2024,7 @@ namespace ExpSuite
                                     } while (!(r > 5));
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPLeft - 1), 0);
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), 0);
-                                    if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                    if (Strings.Len(szHelp) > 0)
                                         return Fail();
                                     if (FWintern.gblnCancel) { return FullCancel(); }
                                     if (wParam == 258) { return FullCancel(); }
@@ -2154,7 +2154,7 @@ namespace ExpSuite
                                 {
                                     szHelp = Create.CreateReference(lRow, 0, x, szFileLeft[0]);
                                 }
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                     return Fail();
                                 szFileRight[0] = Create.CreateReferenceFileName(ref lRow, x, 1);
                                 if (!STIM.CheckStimulationFile(ref szFileRight[0]))
@@ -2169,7 +2169,7 @@ namespace ExpSuite
                                 {
                                     szHelp = Create.CreateTarget(lRow, 0, szFileLeft[0]);
                                 }
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                     return Fail();
                                 szFileRight[0] = Create.CreateTargetFileName(ref lRow, 1);
                                 if (!STIM.CheckStimulationFile(ref szFileRight[0]))
@@ -2177,7 +2177,7 @@ namespace ExpSuite
                                     szHelp = Create.CreateTarget(lRow, 1, szFileRight[0]);
                                 }
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             if (FWintern.gblnCancel) { return FullCancel(); }
                             if (wParam == 258) { return FullCancel(); }
@@ -2188,14 +2188,14 @@ namespace ExpSuite
                             {
                                 szHelp = Create.CreateReference(lRow, 0, x, szFileLeft[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             szFileRight[1] = Create.CreateReferenceFileName(ref lRow, x, 1);
                             if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                             {
                                 szHelp = Create.CreateReference(lRow, 1, x, szFileRight[1]);
                             }
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                                 return Fail();
                             if (FWintern.gblnCancel) { return FullCancel(); }
                             if (wParam == 258) { return FullCancel(); }
@@ -2210,7 +2210,7 @@ namespace ExpSuite
                             {
                                 ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Loading stimulus");
                                 szHelp = Output.LoadStimulationFile(szFileLeft[q], szFileRight[q]);
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                     return Fail();
                                 if (FWintern.gblnCancel) { return FullCancel(); }
                                 if (wParam == 258) { return FullCancel(); }
@@ -2273,11 +2273,11 @@ namespace ExpSuite
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), Conversions.ToDouble(INISettings.gconstExp[7].varValue) + 100.0 + Conversions.ToDouble(INISettings.gconstExp[8].varValue) + y2 / 2.0);
                                 }
                                 szHelp = Output.StartStimulation();
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                                if (Strings.Len(szHelp) > 0) { return Fail(); }
                                 if (FWintern.WaitHP(ref StartDelay, INISettings.glPostStimVisu)) { return FullCancel(); }
                                 Application.DoEvents();
                                 szHelp = Output.WaitForReady(y);
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp))) { return Fail(); }
+                                if (Strings.Len(szHelp) > 0) { return Fail(); }
                                 if (FWintern.gblnCancel) { return FullCancel(); }
                                 if (wParam == 258) { return FullCancel(); }
                                 ExpSuite.My.MyProject.Forms.frmExp.ShowStimScreen(256, 0);
@@ -2405,14 +2405,14 @@ namespace ExpSuite
 
                             szFileLeft[0] = Create.CreateTargetFileName(ref lRow, 0);
                             szHelp = Create.CreateSPHCStimulus(lRow, Conversion.Val(withBlock.get_Item(lRow, "C-value")), 0, szFileLeft[0]);
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             {
                                 return Fail();
                             }
 
                             szFileRight[0] = Create.CreateTargetFileName(ref lRow, 1);
                             szHelp = Create.CreateSPHCStimulus(lRow, Conversion.Val(withBlock.get_Item(lRow, "C-value")), 1, szFileRight[0]);
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             {
                                 return Fail();
                             }
@@ -2424,7 +2424,7 @@ namespace ExpSuite
                             if (!STIM.CheckStimulationFile(ref szFileLeft[1]))
                             {
                                 szHelp = Create.CreateSPHCStimulus(lRow, x, 0, szFileLeft[1]);
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                 {
                                     return Fail();
                                 }
@@ -2434,7 +2434,7 @@ namespace ExpSuite
                             if (!STIM.CheckStimulationFile(ref szFileRight[1]))
                             {
                                 szHelp = Create.CreateSPHCStimulus(lRow, x, 1, szFileRight[1]);
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                 {
                                     return Fail();
                                 }
@@ -2570,7 +2570,7 @@ namespace ExpSuite
                                     ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Ltar: " + szFileLeft[0] + "");
                                     ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Rtar: " + szFileRight[0] + "");
                                 }
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                 {
                                     return Fail();
                                 }
@@ -2613,14 +2613,14 @@ namespace ExpSuite
                                 }
 
                                 szHelp = Output.StartStimulation();
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                 {
                                     return Fail();
                                 }
 
                                 ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Stimulation in process - Please wait...");
                                 szHelp = Output.WaitForReady(2 * y, 0);
-                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                if (Strings.Len(szHelp) > 0)
                                 {
                                     return Fail();
                                 }
@@ -2712,7 +2712,7 @@ namespace ExpSuite
                                                 i = withBlock.ItemIndex;
                                                 szHelp = Result.CalcThrStdForItem(ref i);
                                                 withBlock.ItemIndex = i;
-                                                if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                                if (Strings.Len(szHelp) > 0)
                                                 {
                                                     return Fail();
                                                 }
@@ -2773,7 +2773,7 @@ namespace ExpSuite
                                             i = withBlock.ItemIndex;
                                             szHelp = Result.CalcThrStdForItem(ref i);
                                             withBlock.ItemIndex = i;
-                                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                                            if (Strings.Len(szHelp) > 0)
                                             {
                                                 return Fail();
                                             }
@@ -2792,7 +2792,7 @@ namespace ExpSuite
                                 }
                             }
 
-                            if (System.Convert.ToBoolean(Strings.Len(szHelp)))
+                            if (Strings.Len(szHelp) > 0)
                             {
                                 return Fail();
                             }
