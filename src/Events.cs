@@ -185,7 +185,7 @@ namespace ExpSuite
             ExpSuite.My.MyProject.Forms.frmSettings.txtPreStimBreak.Text = "500";
 
             ExpSuite.My.MyProject.Forms.frmMain.SetResultList("Show Result Table");
-            INISettings.glPreStimBreak = System.Convert.ToInt32("500");
+            INISettings.glPreStimBreak = 500;
 
             ExpSuite.My.MyProject.Forms.frmSettings.SetOnSetCallback(EventsSettings.OnSet);
             ExpSuite.My.MyProject.Forms.frmSettings.SetOnLoadCallback(EventsSettings.OnLoad);
@@ -216,11 +216,11 @@ namespace ExpSuite
                 case 0:
                     {
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseNames(varNames);
-                        varButtons = new int[FWintern.glExpAFC[lType] - 1 + 1];
+                        varButtons = new int[FWintern.glExpAFC[lType]];
                         for (z = 0; z <= Information.UBound(varButtons, 1) - 1; z++)
                             varButtons[z] = -1;
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseButtons(varButtons, 0, 0);
-                        varButtons = new int[FWintern.glExpAFC[lType] - 1 + 1];
+                        varButtons = new int[FWintern.glExpAFC[lType]];
                         varButtons[0] = (int)System.Windows.Forms.Keys.Oem5;
                         varButtons[3] = (int)System.Windows.Forms.Keys.D1;
                         varButtons[6] = (int)System.Windows.Forms.Keys.D2;
@@ -243,11 +243,11 @@ namespace ExpSuite
                 case 1:
                     {
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseNames(varNames);
-                        varButtons = new int[FWintern.glExpAFC[lType] - 1 + 1];
+                        varButtons = new int[FWintern.glExpAFC[lType]];
                         for (z = 0; z <= Information.UBound(varButtons, 1) - 1; z++)
                             varButtons[z] = -1;
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseButtons(varButtons, 0, 0);
-                        varButtons = new int[FWintern.glExpAFC[lType] - 1 + 1];
+                        varButtons = new int[FWintern.glExpAFC[lType]];
                         varButtons[0] = (int)System.Windows.Forms.Keys.Left;
                         varButtons[1] = (int)System.Windows.Forms.Keys.Down;
                         varButtons[2] = (int)System.Windows.Forms.Keys.Right;
@@ -312,7 +312,7 @@ namespace ExpSuite
                 case 4:
                     {
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseNames(varNames);
-                        varButtons = new int[FWintern.glExpAFC[lType] - 1 + 1];
+                        varButtons = new int[FWintern.glExpAFC[lType]];
                         varButtons[0] = 11;
                         varButtons[1] = 12;
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseButtons(varButtons, 0, 0);
@@ -327,11 +327,11 @@ namespace ExpSuite
                 case 5:
                     {
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseNames(varNames);
-                        varButtons = new int[FWintern.glExpAFC[lType] - 1 + 1];
+                        varButtons = new int[FWintern.glExpAFC[lType]];
                         varButtons[0] = 6;
                         varButtons[1] = 7;
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseButtons(varButtons, 0, 0);
-                        varButtons = new int[FWintern.glExpAFC[lType] - 1 + 1];
+                        varButtons = new int[FWintern.glExpAFC[lType]];
                         varButtons[0] = (int)System.Windows.Forms.Keys.NumPad4;
                         varButtons[1] = (int)System.Windows.Forms.Keys.NumPad6;
                         ExpSuite.My.MyProject.Forms.frmExp.SetResponseKeys(varButtons, (int)System.Windows.Forms.Keys.Add, (int)System.Windows.Forms.Keys.Add);
@@ -372,7 +372,7 @@ namespace ExpSuite
 
                     if (Operators.CompareString(INISettings.gconstExp[9].varValue, "", false) != 0)
                     {
-                        if (System.IO.File.Exists(INISettings.gconstExp[9].varValue) == true)
+                        if (System.IO.File.Exists(INISettings.gconstExp[9].varValue))
                         {
                             szError = CSV.ReadArr(INISettings.gconstExp[9].varValue, ref EventsSettings.PreviousItemList);
                             if (Strings.Len(szError) > 0)
@@ -495,7 +495,7 @@ namespace ExpSuite
 
                     if (Operators.CompareString(INISettings.gconstExp[9].varValue, "", false) != 0)
                     {
-                        if (System.IO.File.Exists(INISettings.gconstExp[9].varValue) == true)
+                        if (System.IO.File.Exists(INISettings.gconstExp[9].varValue))
                         {
                             szError = CSV.ReadArr(INISettings.gconstExp[9].varValue, ref EventsSettings.PreviousItemList);
                             if (Strings.Len(szError) > 0)
@@ -2559,16 +2559,16 @@ namespace ExpSuite
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPLeft - 1), Conversions.ToDouble(INISettings.gconstExp[5].varValue) + 100.0 + xLevel);
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), Conversions.ToDouble(INISettings.gconstExp[6].varValue) + 100.0 + xLevel);
                                     szHelp = Output.LoadStimulationFile(szFileLeft[1], szFileRight[1]);
-                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Lref: " + szFileLeft[1] + "");
-                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Rref: " + szFileRight[1] + "");
+                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Lref: " + szFileLeft[1]);
+                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Rref: " + szFileRight[1]);
                                 }
                                 else
                                 {
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPLeft - 1), Conversions.ToDouble(INISettings.gconstExp[5].varValue) + 100.0 + Conversions.ToDouble(INISettings.gconstExp[7].varValue));
                                     Output.Send("/DAC/SetVol/" + Proc.TStr(INIOptions.glPlayerHPRight - 1), Conversions.ToDouble(INISettings.gconstExp[6].varValue) + 100.0 + Conversions.ToDouble(INISettings.gconstExp[7].varValue));
                                     szHelp = Output.LoadStimulationFile(szFileLeft[0], szFileRight[0]);
-                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Ltar: " + szFileLeft[0] + "");
-                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Rtar: " + szFileRight[0] + "");
+                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Ltar: " + szFileLeft[0]);
+                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Rtar: " + szFileRight[0]);
                                 }
                                 if (Strings.Len(szHelp) > 0)
                                 {
