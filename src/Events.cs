@@ -1553,25 +1553,25 @@ namespace ExpSuite
             string[] szFileRight;
             string[] szSeq;
             string[] szPress;
-            string[] szOkt;
-            string szOkt1;
+            string[] szTurns;
+            string szTurn;
             int k;
             int q = 0;
             int r;
             int i;
             int y;
             int x2;
-            int x_;
+            int lRefInterval;
             int ki;
-            long valueLong;
+            long lCorrectInStep;
             double xATI = 0.0;
             double xLevel;
-            double tShiftLeft;
+            double dStep;
             double xShift = 0.0;
             double xILDATI = 0.0;
             double xICATI = 0.0;
             double y2;
-            bool CVS;
+            bool blnPause;
             string szHelp = "";
             string szProgress = "";
 
@@ -1815,7 +1815,7 @@ namespace ExpSuite
                     case 3:
                         while (true)
                         {
-                            CVS = false;
+                            blnPause = false;
 
                             if (withBlock.get_ItemStatus(withBlock.ItemIndex, "") == clsItemList.Status.Fresh)
                             {
@@ -1897,7 +1897,7 @@ namespace ExpSuite
 
                             do
                             {
-                                if (!CVS)
+                                if (!blnPause)
                                 {
                                     switch (INISettings.glExpType)
                                     {
@@ -2046,15 +2046,15 @@ namespace ExpSuite
                                 Application.DoEvents();
                                 if (wParam == 0)
                                 {
-                                    CVS = !CVS;
-                                    Console.WriteLine("Pause: " + CVS.ToString());
+                                    blnPause = !blnPause;
+                                    Console.WriteLine("Pause: " + blnPause);
                                     wParam = 256;
                                 }
 
                                 switch (INISettings.glExpType)
                                 {
                                     case 2:
-                                        if (!CVS & !(xILDATI == xShift))
+                                        if (!blnPause & !(xILDATI == xShift))
                                         {
                                             withBlock.set_Item(withBlock.ItemIndex, "ILD Change", withBlock.get_Item(withBlock.ItemIndex, "ILD Change") + " " + Proc.TStr(xILDATI));
                                             if (Conversion.Val(INISettings.gconstExp[6].varValue) > 0 | Conversion.Val(INISettings.gconstExp[7].varValue) > 0 | Conversions.ToDouble(INISettings.gconstExp[6].varValue) - Conversions.ToDouble(INISettings.gconstExp[8].varValue) - xILDATI / 2.0 > 0 | Conversions.ToDouble(INISettings.gconstExp[7].varValue) - Conversions.ToDouble(INISettings.gconstExp[8].varValue) + xILDATI / 2.0 > 0)
@@ -2066,7 +2066,7 @@ namespace ExpSuite
                                         }
                                         break;
                                     case 3:
-                                        if (!CVS & !(xICATI == xShift))
+                                        if (!blnPause & !(xICATI == xShift))
                                         {
                                             withBlock.set_Item(withBlock.ItemIndex, "IC Change", withBlock.get_Item(withBlock.ItemIndex, "IC Change") + " " + Proc.TStr(xICATI));
                                             xShift = xICATI;
@@ -2469,24 +2469,24 @@ namespace ExpSuite
                                 xATI = Conversion.Val(szSeq[Information.UBound(szSeq, 1)]);
                                 if (Strings.Len(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS")) > 0)
                                 {
-                                    szOkt = Strings.Split(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS"), " ", -1, CompareMethod.Binary);
-                                    tShiftLeft = initialStep * Math.Pow(factorStep, Information.UBound(szOkt, 1) + 1);
-                                    tShiftLeft = Math.Round(100.0 * tShiftLeft) / 100.0;
-                                    if (tShiftLeft < minStep)
+                                    szTurns = Strings.Split(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS"), " ", -1, CompareMethod.Binary);
+                                    dStep = initialStep * Math.Pow(factorStep, Information.UBound(szTurns, 1) + 1);
+                                    dStep = Math.Round(100.0 * dStep) / 100.0;
+                                    if (dStep < minStep)
                                     {
-                                        tShiftLeft = minStep;
+                                        dStep = minStep;
                                     }
                                 }
                                 else
                                 {
-                                    tShiftLeft = initialStep;
+                                    dStep = initialStep;
                                 }
 
                                 w = (int)Math.Round(Conversion.Val(withBlock.get_Item(withBlock.ItemIndex, "Dec. Rule"))) * 2 - 1;
 
                                 if (Conversions.ToDouble(szPress[Information.UBound(szPress, 1)]) == 0.0)
                                 {
-                                    xATI = xATI + w * tShiftLeft;
+                                    xATI = xATI + w * dStep;
                                 }
                                 else
                                 {
@@ -2501,10 +2501,10 @@ namespace ExpSuite
                                             break;
                                         }
                                     }
-                                    valueLong = ki % correctForStep;
-                                    if (valueLong == 0L)
+                                    lCorrectInStep = ki % correctForStep;
+                                    if (lCorrectInStep == 0L)
                                     {
-                                        xATI = xATI - w * tShiftLeft;
+                                        xATI = xATI - w * dStep;
                                     }
                                 }
 
@@ -2534,7 +2534,7 @@ namespace ExpSuite
                                 withBlock.SetOptimalColWidth();
                             }
                             VBMath.Randomize();
-                            x_ = System.Convert.ToInt32(Math.Round(Math.Floor(2.0F * VBMath.Rnd())));
+                            lRefInterval = System.Convert.ToInt32(Math.Round(Math.Floor(2.0F * VBMath.Rnd())));
 
                             ExpSuite.My.MyProject.Forms.frmExp.EnableResponse(false);
                             wParam = -1;
@@ -2552,7 +2552,7 @@ namespace ExpSuite
 
                             for (i = 0; i <= 1; i++)
                             {
-                                if (x_ == i)
+                                if (lRefInterval == i)
                                 {
                                     xLevel = xATI;
 
@@ -2638,11 +2638,11 @@ namespace ExpSuite
 
                             }
 
-                            if (x_ == 0)
+                            if (lRefInterval == 0)
                             {
                                 ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Waiting for response... (R T) (DR: " + withBlock.get_Item(withBlock.ItemIndex, "DEC. RULE") + ")");
                             }
-                            else if (x_ == 1)
+                            else if (lRefInterval == 1)
                             {
                                 ExpSuite.My.MyProject.Forms.frmMain.SetStatus("Waiting for response... (T R) (DR: " + withBlock.get_Item(withBlock.ItemIndex, "DEC. RULE") + ")");
                             }
@@ -2663,7 +2663,7 @@ namespace ExpSuite
 
                             withBlock.set_ItemStatus(withBlock.ItemIndex, "", clsItemList.Status.Processing);
                             ExpSuite.My.MyProject.Forms.frmExp.ShowNextScreen("Antwort: Ton " + Proc.TStr(wParam + 1), System.Drawing.Color.Black);
-                            if ((wParam + x_ + Conversion.Val(withBlock.get_Item(withBlock.ItemIndex, "DEC. RULE"))) % 2 == 1)
+                            if ((wParam + lRefInterval + Conversion.Val(withBlock.get_Item(withBlock.ItemIndex, "DEC. RULE"))) % 2 == 1)
                             {
 
                                 if (Strings.Len(withBlock.get_Item(withBlock.ItemIndex, "RESPONSES")) == 0)
@@ -2687,27 +2687,27 @@ namespace ExpSuite
                                         break;
                                     }
                                 }
-                                valueLong = ki % correctForStep;
-                                if (valueLong == 0L)
+                                lCorrectInStep = ki % correctForStep;
+                                if (lCorrectInStep == 0L)
                                 {
-                                    valueLong = correctForStep;
+                                    lCorrectInStep = correctForStep;
                                     if (Information.UBound(szPress, 1) >= correctForStep)
                                     {
                                         if (Conversions.ToDouble(szPress[Information.UBound(szPress, 1) - correctForStep]) == 0.0)
                                         {
                                             Console.WriteLine("TURNAROUND");
-                                            szOkt1 = Proc.TStr(xATI);
+                                            szTurn = Proc.TStr(xATI);
                                             if (Strings.Len(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS")) == 0)
                                             {
-                                                withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", szOkt1);
+                                                withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", szTurn);
                                             }
                                             else
                                             {
-                                                withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS") + " " + szOkt1);
+                                                withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS") + " " + szTurn);
                                             }
-                                            szOkt = Strings.Split(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS"), " ", -1, CompareMethod.Binary);
-                                            ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(valueLong) + "/" + Proc.TStr(correctForStep) + "; Number of Turnarounds: " + Proc.TStr(Information.UBound(szOkt, 1) + 1) + "/" + Proc.TStr(n));
-                                            if (Information.UBound(szOkt, 1) + 1 >= n)
+                                            szTurns = Strings.Split(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS"), " ", -1, CompareMethod.Binary);
+                                            ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(lCorrectInStep) + "/" + Proc.TStr(correctForStep) + "; Number of Turnarounds: " + Proc.TStr(Information.UBound(szTurns, 1) + 1) + "/" + Proc.TStr(n));
+                                            if (Information.UBound(szTurns, 1) + 1 >= n)
                                             {
                                                 i = withBlock.ItemIndex;
                                                 szHelp = Result.CalcThrStdForItem(ref i);
@@ -2721,17 +2721,17 @@ namespace ExpSuite
                                         }
                                         else
                                         {
-                                            ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(valueLong) + "/" + Proc.TStr(correctForStep));
+                                            ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(lCorrectInStep) + "/" + Proc.TStr(correctForStep));
                                         }
                                     }
                                     else
                                     {
-                                        ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(valueLong) + "/" + Proc.TStr(correctForStep));
+                                        ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(lCorrectInStep) + "/" + Proc.TStr(correctForStep));
                                     }
                                 }
                                 else
                                 {
-                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(valueLong) + "/" + Proc.TStr(correctForStep));
+                                    ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Correct! #" + Proc.TStr(lCorrectInStep) + "/" + Proc.TStr(correctForStep));
                                 }
                             }
                             else
@@ -2755,19 +2755,19 @@ namespace ExpSuite
                                     if (x2 == correctForStep)
                                     {
                                         Console.WriteLine("TURNAROUND");
-                                        szOkt1 = Proc.TStr(xATI);
+                                        szTurn = Proc.TStr(xATI);
                                         if (Strings.Len(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS")) == 0)
                                         {
-                                            withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", szOkt1);
+                                            withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", szTurn);
                                         }
                                         else
                                         {
-                                            withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS") + " " + szOkt1);
+                                            withBlock.set_Item(withBlock.ItemIndex, "TURNAROUNDS", withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS") + " " + szTurn);
                                         }
 
-                                        szOkt = Strings.Split(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS"), " ", -1, CompareMethod.Binary);
+                                        szTurns = Strings.Split(withBlock.get_Item(withBlock.ItemIndex, "TURNAROUNDS"), " ", -1, CompareMethod.Binary);
 
-                                        if (Information.UBound(szOkt, 1) + 1 >= n)
+                                        if (Information.UBound(szTurns, 1) + 1 >= n)
                                         {
                                             withBlock.set_ItemStatus(withBlock.ItemIndex, "", clsItemList.Status.FinishedOK);
                                             i = withBlock.ItemIndex;
@@ -2779,7 +2779,7 @@ namespace ExpSuite
                                             }
                                         }
 
-                                        ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Wrong! Number of Turnarounds: " + Proc.TStr(Information.UBound(szOkt, 1) + 1) + "/" + Proc.TStr(n));
+                                        ExpSuite.My.MyProject.Forms.frmMain.SetStatus("** Item: " + Proc.TStr(withBlock.ItemIndex + 1) + " Wrong! Number of Turnarounds: " + Proc.TStr(Information.UBound(szTurns, 1) + 1) + "/" + Proc.TStr(n));
                                     }
                                     else
                                     {
