@@ -130,7 +130,7 @@ namespace ExpSuite
         // random-phase tones 10 Hz apart over the band of the constants 3 and 4, as loud as the target complex
         private static double[] Noise(Random rnd)
         {
-            FullComplex(out int lFirst, out int lCount);
+            FullComplex(out _, out int lCount);
             List<double> dFreq = new List<double>();
             for (double f = Conversion.Val(INISettings.gconstExp[3].varValue); f <= Conversion.Val(INISettings.gconstExp[4].varValue); f += 10.0) dFreq.Add(f);
             double[] dPhase = new double[dFreq.Count];

@@ -145,7 +145,7 @@ namespace ExpSuite
         // an exception of the job is shown, as Program.Main shows the others
         private EventHandler Run(Action job)
         {
-            return (s, e) => BeginInvoke((Action)(() =>
+            return (s, e) => BeginInvoke(() =>
             {
                 FWintern.gblnCancel = false;
                 try
@@ -156,7 +156,7 @@ namespace ExpSuite
                 {
                     ShowError(ex.Message, "Error");
                 }
-            }));
+            });
         }
 
         private ToolStripMenuItem Item(string szText, Action job) => new ToolStripMenuItem(szText, null, Run(job));
